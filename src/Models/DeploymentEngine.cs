@@ -40,7 +40,7 @@ namespace Scada.Common.Deployment.Models
             try
             {
                 IRegistryServiceKey k;
-                if(this.registry.TryOpenSubKey(RegistryRootKey.LOCAL_MACHINE, "Software\\Microsoft\\IIS Extensions\\MSDeploy\\3", false, out k))
+                if(this.registry.TryOpenSubKey(RegistryRootKey.HKEY_LOCAL_MACHINE, "Software\\Microsoft\\IIS Extensions\\MSDeploy\\3", false, out k))
                 {
                     using(k)
                     {

@@ -72,29 +72,41 @@ namespace Microsoft.Web.Administration
     /// A list of configuration elements of one kind under a parent element.
     /// </summary>
     public abstract class ElementCollection<T> : IEnumerable<T>
+        where T : ConfigurationElement
     {
+        private readonly XElement parent;
+
         private readonly string name;
 
         private readonly Func<XElement, T> wrap;
 
         protected ElementCollection(XElement parent, string name, Func<XElement, T> wrap)
         {
-            this.Parent = parent;
+            this.parent = parent;
             this.name = name;
             this.wrap = wrap;
         }
 
-        protected XElement Parent { get; private set; }
-
         public IEnumerator<T> GetEnumerator()
         {
             // A copy, so an element can be removed while the list is walked.
-            return this.Parent.Elements(this.name).Select(this.wrap).ToList().GetEnumerator();
+            return this.parent.Elements(this.name).Select(this.wrap).ToList().GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
             return this.GetEnumerator();
+        }
+
+        public void Remove(T element)
+        {
+            element.Element.Remove();
+        }
+
+        protected T Add(XElement element)
+        {
+            this.parent.Add(element);
+            return this.wrap(element);
         }
     }
 
@@ -120,28 +132,26 @@ namespace Microsoft.Web.Administration
     /// <summary>
     /// A web site with its applications and bindings.
     /// </summary>
-    public class Site
+    public class Site : ConfigurationElement
     {
-        private readonly XElement element;
-
         internal Site(XElement element)
+            : base(element)
         {
-            this.element = element;
         }
 
         internal string Name
         {
-            get { return (string)this.element.Attribute("name"); }
+            get { return (string)this["name"]; }
         }
 
         public ApplicationCollection Applications
         {
-            get { return new ApplicationCollection(this.element); }
+            get { return new ApplicationCollection(this.Element); }
         }
 
         public BindingCollection Bindings
         {
-            get { return new BindingCollection(this.element.Element("bindings")); }
+            get { return new BindingCollection(this.Element.Element("bindings")); }
         }
     }
 
@@ -160,57 +170,51 @@ namespace Microsoft.Web.Administration
         /// </summary>
         public Application Add(string path, string physicalPath)
         {
-            var element = new XElement("application", new XAttribute("path", path),
-                new XElement("virtualDirectory", new XAttribute("path", "/"), new XAttribute("physicalPath", physicalPath)));
-            this.Parent.Add(element);
-            return new Application(element);
+            return this.Add(new XElement("application", new XAttribute("path", path),
+                new XElement("virtualDirectory", new XAttribute("path", "/"), new XAttribute("physicalPath", physicalPath))));
         }
     }
 
     /// <summary>
     /// An application of a site.
     /// </summary>
-    public class Application
+    public class Application : ConfigurationElement
     {
-        private readonly XElement element;
-
         internal Application(XElement element)
+            : base(element)
         {
-            this.element = element;
         }
 
         public string Path
         {
-            get { return (string)this.element.Attribute("path"); }
+            get { return (string)this["path"]; }
         }
 
         public string ApplicationPoolName
         {
-            get { return (string)this.element.Attribute("applicationPool"); }
-            set { this.element.SetAttributeValue("applicationPool", value); }
+            get { return (string)this["applicationPool"]; }
+            set { this["applicationPool"] = value; }
         }
 
         public IEnumerable<VirtualDirectory> VirtualDirectories
         {
-            get { return this.element.Elements("virtualDirectory").Select(e => new VirtualDirectory(e)).ToList(); }
+            get { return this.Element.Elements("virtualDirectory").Select(e => new VirtualDirectory(e)).ToList(); }
         }
     }
 
     /// <summary>
     /// A virtual directory of an application.
     /// </summary>
-    public class VirtualDirectory
+    public class VirtualDirectory : ConfigurationElement
     {
-        private readonly XElement element;
-
         internal VirtualDirectory(XElement element)
+            : base(element)
         {
-            this.element = element;
         }
 
         public string PhysicalPath
         {
-            get { return (string)this.element.Attribute("physicalPath"); }
+            get { return (string)this["physicalPath"]; }
         }
     }
 
@@ -232,55 +236,48 @@ namespace Microsoft.Web.Administration
             return new Binding(new XElement("binding"));
         }
 
-        public void Add(Binding binding)
+        public Binding Add(Binding binding)
         {
-            this.Parent.Add(binding.Element);
-        }
-
-        public void Remove(Binding binding)
-        {
-            binding.Delete();
+            return this.Add(binding.Element);
         }
     }
 
     /// <summary>
     /// A binding of a site; the certificate hash is kept in hexadecimal.
     /// </summary>
-    public class Binding
+    public class Binding : ConfigurationElement
     {
         internal Binding(XElement element)
+            : base(element)
         {
-            this.Element = element;
         }
-
-        internal XElement Element { get; private set; }
 
         public string Protocol
         {
-            get { return (string)this.Element.Attribute("protocol"); }
-            set { this.Element.SetAttributeValue("protocol", value); }
+            get { return (string)this["protocol"]; }
+            set { this["protocol"] = value; }
         }
 
         public string BindingInformation
         {
-            get { return (string)this.Element.Attribute("bindingInformation"); }
-            set { this.Element.SetAttributeValue("bindingInformation", value); }
+            get { return (string)this["bindingInformation"]; }
+            set { this["bindingInformation"] = value; }
         }
 
         public byte[] CertificateHash
         {
             get
             {
-                var hash = (string)this.Element.Attribute("certificateHash");
+                var hash = (string)this["certificateHash"];
                 return hash == null ? null : SoapHexBinary.Parse(hash).Value;
             }
-            set { this.Element.SetAttributeValue("certificateHash", value == null ? null : new SoapHexBinary(value).ToString()); }
+            set { this["certificateHash"] = value == null ? null : new SoapHexBinary(value).ToString(); }
         }
 
         public string CertificateStoreName
         {
-            get { return (string)this.Element.Attribute("certificateStoreName"); }
-            set { this.Element.SetAttributeValue("certificateStoreName", value); }
+            get { return (string)this["certificateStoreName"]; }
+            set { this["certificateStoreName"] = value; }
         }
 
         public void Delete()
@@ -301,14 +298,7 @@ namespace Microsoft.Web.Administration
 
         public ApplicationPool Add(string name)
         {
-            var element = new XElement("add", new XAttribute("name", name));
-            this.Parent.Add(element);
-            return new ApplicationPool(element);
-        }
-
-        public void Remove(ApplicationPool applicationPool)
-        {
-            applicationPool.Element.Remove();
+            return this.Add(new XElement("add", new XAttribute("name", name)));
         }
     }
 
@@ -316,32 +306,30 @@ namespace Microsoft.Web.Administration
     /// An application pool. Its run state is not configuration: it is kept for the process, by
     /// name, and is Started until Stop.
     /// </summary>
-    public class ApplicationPool
+    public class ApplicationPool : ConfigurationElement
     {
         private static readonly Dictionary<string, ObjectState> States = new Dictionary<string, ObjectState>(StringComparer.OrdinalIgnoreCase);
 
         internal ApplicationPool(XElement element)
+            : base(element)
         {
-            this.Element = element;
         }
-
-        internal XElement Element { get; private set; }
 
         public string Name
         {
-            get { return (string)this.Element.Attribute("name"); }
+            get { return (string)this["name"]; }
         }
 
         public string ManagedRuntimeVersion
         {
-            get { return (string)this.Element.Attribute("managedRuntimeVersion"); }
-            set { this.Element.SetAttributeValue("managedRuntimeVersion", value); }
+            get { return (string)this["managedRuntimeVersion"]; }
+            set { this["managedRuntimeVersion"] = value; }
         }
 
         public ManagedPipelineMode ManagedPipelineMode
         {
-            get { return (ManagedPipelineMode)Enum.Parse(typeof(ManagedPipelineMode), (string)this.Element.Attribute("managedPipelineMode") ?? "Integrated"); }
-            set { this.Element.SetAttributeValue("managedPipelineMode", value); }
+            get { return (ManagedPipelineMode)Enum.Parse(typeof(ManagedPipelineMode), (string)this["managedPipelineMode"] ?? "Integrated"); }
+            set { this["managedPipelineMode"] = value; }
         }
 
         public ObjectState State
@@ -406,20 +394,32 @@ namespace Microsoft.Web.Administration
     }
 
     /// <summary>
-    /// A configuration section, whose attributes are set by name.
+    /// An element of the configuration file, whose attributes are set by name.
     /// </summary>
-    public class ConfigurationSection
+    public abstract class ConfigurationElement
     {
-        private readonly XElement element;
-
-        internal ConfigurationSection(XElement element)
+        protected ConfigurationElement(XElement element)
         {
-            this.element = element;
+            this.Element = element;
         }
+
+        internal XElement Element { get; private set; }
 
         public object this[string attributeName]
         {
-            set { this.element.SetAttributeValue(attributeName, value); }
+            get { return (string)this.Element.Attribute(attributeName); }
+            set { this.Element.SetAttributeValue(attributeName, value); }
+        }
+    }
+
+    /// <summary>
+    /// A configuration section.
+    /// </summary>
+    public class ConfigurationSection : ConfigurationElement
+    {
+        internal ConfigurationSection(XElement element)
+            : base(element)
+        {
         }
     }
 }

@@ -59,6 +59,10 @@ namespace Scada.Common.Deployment.Tests
             var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadWrite);
             store.Add(cert);
+            // An https binding that carries another certificate, to be replaced.
+            XElement config = this.Config;
+            config.Descendants("bindings").Single().Add(new XElement("binding", new XAttribute("protocol", "https"), new XAttribute("certificateHash", "00")));
+            config.Document.Save(this.ConfigPath);
             try
             {
                 Assert.False(this.engine.IsHttpsBindingValid());

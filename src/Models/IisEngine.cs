@@ -294,11 +294,8 @@ namespace Scada.Common.Deployment.Models
                         {
                             binding.Delete();
                             binding = null;
-                            // The deletion is committed first and the site is then fetched again,
-                            // so the new binding is added to fresh configuration rather than the
-                            // stale element.
-                            manager.CommitChanges();
-                            site = manager.Sites[DEFAULT_WEB_SITE_NAME];
+                            // The deletion is saved with the new binding in the single commit
+                            // below, as a committed manager's configuration is read-only.
                         }
                     }
 

@@ -1,7 +1,8 @@
 // Stand-in for IIS's configuration API (Microsoft.Web.Administration), which needs IIS. It keeps
 // IIS's configuration as IIS does, in an applicationHost.config-shaped XML file, at the path in the
 // environment variable APPLICATIONHOST_CONFIG. A ServerManager reads the file when it is made and
-// CommitChanges writes it back. A pool's run state is kept in memory for the process.
+// CommitChanges writes it back, after which that manager's configuration is read-only, as in IIS.
+// A pool's run state is kept in memory for the process.
 namespace Microsoft.Web.Administration
 {
     using System;
@@ -61,6 +62,7 @@ namespace Microsoft.Web.Administration
         public void CommitChanges()
         {
             this.document.Save(this.path);
+            this.document.Changing += (sender, e) => { throw new InvalidOperationException("The configuration is read-only: it was committed."); };
         }
 
         public void Dispose()

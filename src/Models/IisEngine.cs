@@ -24,9 +24,9 @@ namespace Scada.Common.Deployment.Models
     internal class IisEngine : IIisEngine
     {
         /// <summary>
-        /// The installck
+        /// The install check
         /// </summary>
-        private IIisInstallCheck installCkeck;
+        private IIisInstallCheck installCheck;
 
         /// <summary>
         /// The environment service
@@ -63,7 +63,7 @@ namespace Scada.Common.Deployment.Models
         {
             // The install check is injected so every engine operation that depends on IIS presence
             // asks the same source.
-            installCkeck = instChk;
+            installCheck = instChk;
             environmentService = envSrv;
         }
 
@@ -193,7 +193,7 @@ namespace Scada.Common.Deployment.Models
         public IisInstallCheckStates CheckIsIIsInstalled()
         {
             // This delegates to the injected check, so callers see exactly its three states.
-            return installCkeck.CheckIsIIsInstalled();
+            return installCheck.CheckIsIIsInstalled();
         }
 
         /// <summary>

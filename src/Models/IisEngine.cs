@@ -517,14 +517,14 @@ namespace Scada.Common.Deployment.Models
                 applicationPool.Stop();
 
                 //add a wait till stop
-                const int waitSeconds = 5;
+                const int pollLimit = 5;
 
                 // Stop returns before the pool has fully stopped, so its state is polled. With the
                 // counter limit of 5 and 500 ms sleeps, the exception comes after 6 sleeps, about
-                // 3 seconds, not 5 seconds.
+                // 3 seconds.
                 for (int i = 0; applicationPool.State != ObjectState.Stopped; i++)
                 {
-                    if (i > waitSeconds)
+                    if (i > pollLimit)
                     {
                         throw new IisEngineException($"The stop of application pool '{applicationPoolName}' has failed.");
                     }

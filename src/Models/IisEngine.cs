@@ -750,10 +750,10 @@ namespace Scada.Common.Deployment.Models
                 ConfigurationSection anonymousSection = config.GetSection($"{CONFIG_AUTHENTICATION}anonymousAuthentication", path);
                 // Anonymous and Windows authentication are set as a pair, so at most one of them
                 // ends up enabled. Any other mode disables both.
-                anonymousSection["enabled"] = IisAuthenticationMode.Anonymous == mode ? true : false;
+                anonymousSection["enabled"] = IisAuthenticationMode.Anonymous == mode;
 
                 ConfigurationSection windowsAuthenticationSection = config.GetSection($"{CONFIG_AUTHENTICATION}windowsAuthentication", path);
-                windowsAuthenticationSection["enabled"] = IisAuthenticationMode.Windows == mode ? true : false;
+                windowsAuthenticationSection["enabled"] = IisAuthenticationMode.Windows == mode;
 
                 // Both authentication sections are saved together, so the application is never
                 // left with only one of them changed.
